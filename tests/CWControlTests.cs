@@ -1,0 +1,23 @@
+using Xunit;
+
+namespace FT857D_Library.Tests
+{
+    public class CWControlTests : PtyTest
+    {
+        readonly FT857D_CWControl cw = FT857D_CWControl.Instance;
+
+        public CWControlTests()
+        {
+            cw.DisplayWindow = Window;
+            cw.PortName = LibraryEnd;
+            cw.OpenPort();
+        }
+
+        [Fact]
+        public void OpenPortReports()
+        {
+            Assert.Contains("Port to CW opened", Window.Text);
+            Assert.True(cw.getport().IsOpen);
+        }
+    }
+}
