@@ -19,5 +19,13 @@ namespace FT857D_Library.Tests
             Assert.Contains("Port to CW opened", Window.Text);
             Assert.True(cw.getport().IsOpen);
         }
+
+        [Fact]
+        public void ReceivedTextShows()
+        {
+            Radio.Write("QRZ?");
+            RaiseDataReceived(cw.getport(), 4);
+            Assert.Contains("QRZ?", Window.Text);
+        }
     }
 }

@@ -88,6 +88,19 @@ namespace FT857D_Library.Tests
         }
 
         [Fact]
+        public void ReceivedDataShowsAsHexOrText()
+        {
+            cat.CurrentTransmissionType = FT857D_CatControl.TransmissionType.Hex;
+            Radio.Write(new byte[] { 0x01, 0x40, 0x74, 0x00, 0x01 }, 0, 5);
+            RaiseDataReceived(cat.getport(), 5);
+            Assert.Contains("01 40 74 00 01", Window.Text);
+            cat.CurrentTransmissionType = FT857D_CatControl.TransmissionType.Text;
+            Radio.Write("FT-857D");
+            RaiseDataReceived(cat.getport(), 7);
+            Assert.Contains("FT-857D", Window.Text);
+        }
+
+        [Fact]
         public void ClosePortClosesThePort()
         {
             cat.ClosePort();

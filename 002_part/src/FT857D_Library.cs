@@ -26,6 +26,7 @@ namespace FT857D_Library
 
         public FT857D_CatControl()
         {
+            comPort.DataReceived += new SerialDataReceivedEventHandler(comPort_DataReceived);
         }
 
         public static FT857D_CatControl Instance

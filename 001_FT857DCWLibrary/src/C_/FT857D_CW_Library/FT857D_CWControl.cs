@@ -39,7 +39,7 @@ namespace FT857D_Library
 
         public FT857D_CWControl()
         {
-
+            comPort.DataReceived += new SerialDataReceivedEventHandler(comPort_DataReceived);
         }
         public static FT857D_CWControl Instance
         {
