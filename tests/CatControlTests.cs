@@ -101,6 +101,21 @@ namespace FT857D_Library.Tests
         }
 
         [Fact]
+        public void ReadRxAndReadTxAskTheRadio()
+        {
+            cat.CurrentTransmissionType = FT857D_CatControl.TransmissionType.Hex;
+            foreach (Action read in new Action[] { cat.ReadRx, cat.ReadTx })
+            {
+                Window.Clear();
+                read();
+                Assert.Equal(new byte[] { 0x00, 0x00, 0x00, 0x00, 0x03 }, Read(5));
+                Radio.Write(new byte[] { 0x01, 0x40, 0x74, 0x00, 0x01 }, 0, 5);
+                RaiseDataReceived(cat.getport(), 5);
+                Assert.Contains("01 40 74 00 01", Window.Text);
+            }
+        }
+
+        [Fact]
         public void ClosePortClosesThePort()
         {
             cat.ClosePort();

@@ -123,13 +123,24 @@ namespace FT857D_Library
 
         public void ReadRx()
         {
-            MessageBox.Show("Read Rx");
+            // the radio answers with the frequency and mode of the VFO in use
+            byte[] read = { 0x00, 0x00, 0x00, 0x00, 0x03 };
+
+            try
+            {
+                comPort.Write(read, 0, read.Length);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.ToString());
+            }
 
         }
 
         public void ReadTx()
         {
-            MessageBox.Show("Read Tx");
+            // under split the caller picks the TX VFO with ToggleVFO first
+            ReadRx();
         }
 
         public void WriteRx(string rx)
