@@ -376,7 +376,7 @@ namespace FT857D_Library
                     int dah = 3 * dit;
                     int inter = 5 * dit;
 
-                    comPort.Open();
+                    if (!comPort.IsOpen) comPort.Open();
                     char[] charCW = cwtext.ToCharArray();
 
                     for (int i = 0; i < charCW.Length; i++)
