@@ -7,10 +7,12 @@ namespace FT857D_Library.Tests
     public class CWControlTests : PtyTest
     {
         readonly FT857D_CWControl cw = FT857D_CWControl.Instance;
+        readonly string log;
 
         public CWControlTests()
         {
-            System.Environment.SetEnvironmentVariable("SERIAL_LINES_LOG", Path.Combine(Folder, "dtr.log"));
+            log = Path.Combine(Folder, "dtr.log");
+            System.Environment.SetEnvironmentVariable("SERIAL_LINES_LOG", log);
             cw.DisplayWindow = Window;
             cw.PortName = LibraryEnd;
             cw.OpenPort();
@@ -34,7 +36,6 @@ namespace FT857D_Library.Tests
         [Fact]
         public void CreateCWKeysMorseOnTheDTRLine()
         {
-            string log = Path.Combine(Folder, "dtr.log");
             cw.createCW("SOS", 20);
             long[] times = File.ReadAllLines(log).Select(line => long.Parse(line.Split(' ')[2])).ToArray();
             Assert.Equal(18, times.Length);
