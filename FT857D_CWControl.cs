@@ -181,7 +181,7 @@ namespace FT857D_Library
             for (int i = 0; i < msg.Length; i += 2)
                 // Convert each set of 2 character to a byte
                 // and add to the array
-                comBuffer[i / 2] = (byte)Convert.ToByte(msg.Substring(i, 2), 16);
+                comBuffer[i / 2] = Convert.ToByte(msg.Substring(i, 2), 16);
             // Return the array
             return comBuffer;
         }
@@ -356,19 +356,19 @@ namespace FT857D_Library
         public void createCW(string text, int wpm)
         {
             text = text.ToLower();
-            int tid = 1200 / wpm;
-            string st = "";
-            char[] a = text.ToCharArray();
-            for (int i = 0; i < a.Length; i++)
+            int dit = 1200 / wpm;
+            string cwtext = "";
+            char[] letters = text.ToCharArray();
+            for (int i = 0; i < letters.Length; i++)
             {
-                st = st + CW(a[i]);
-                st = st + "¤";
+                cwtext = cwtext + CW(letters[i]);
+                cwtext = cwtext + "¤";
                 
             }
-            sentCW(st, tid);
+            sendCW(cwtext, dit);
 
         }
-        private void sentCW(string cwtext, int dit)
+        private void sendCW(string cwtext, int dit)
         {
             
                 try
